@@ -66,8 +66,8 @@ public class MatchController : MonoBehaviour {
 
   private void Update() {
     switch (clock.Status) {
-      case GameClock.State.Setup:
-      case GameClock.State.EverythingPaused:
+      case GameClock.State.NotStarted:
+      case GameClock.State.Paused:
       break;
       case GameClock.State.Running:
         if(!gameAlmostOver) {
@@ -285,6 +285,7 @@ public class MatchController : MonoBehaviour {
   }
 
   private IEnumerator EndTheGame(GameManager.EndAnimation endAnimation) {
+    if (game.Status == GameManager.State.Ended) yield break;
     clock.Stop();
     app.Sfx.StopCountdown();
     yield return game.End(endAnimation);

@@ -47,9 +47,9 @@ public class MatchSummaryLine : MonoBehaviour
       anim.AppendCallback(() => {
         app.Sfx.StopCounting();
         app.Sfx.PlayBlockExplode();
-        if(rank != MatchResults.Rank.Daily) app.Sfx.PlayMedalPop();
+        if(rank != MatchResults.Rank.Unranked) app.Sfx.PlayMedalPop();
       });
-      if(rank != MatchResults.Rank.Daily) anim.Append(coin.GetComponent<Badge>().Show(1f));
+      if(rank != MatchResults.Rank.Unranked) anim.Append(coin.GetComponent<Badge>().Show(1f));
     } else {
       anim.AppendInterval(0.1f);
     }
