@@ -182,13 +182,13 @@ public class GameManager : MonoBehaviour
   public void EmitDropShape(Shape shape, Vector2 position)
   {
     ShapeDropEvent ev = board.TryToApplyGhost(shape);
+    OnDropShape?.Invoke(ev);
+
     if (ev.didScore)
     {
       staging.DestroyShape(shape);
       CheckForFullBoard();
     }
-
-    OnDropShape?.Invoke(ev);
   }
 
   public int GetScore()
