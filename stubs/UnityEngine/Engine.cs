@@ -23,7 +23,6 @@ namespace UnityEngine {
     // One frame: pending scene load, pending Starts, Updates, coroutines, end-of-frame destroys.
     public static void Tick(float dt = 1f / 60f) {
       frame++;
-      Time.unscaledDeltaTime = dt;
       Time.unscaledTime += dt;
       Time.deltaTime = dt * Time.timeScale;
       Time.time += Time.deltaTime;
@@ -66,7 +65,7 @@ namespace UnityEngine {
       held.Clear();
       building = frame = 0;
       pending = SceneName = null;
-      Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0;
+      Time.time = Time.deltaTime = Time.unscaledTime = 0;
       Time.timeScale = 1;
     }
 
@@ -259,7 +258,6 @@ namespace UnityEngine {
   public static class Time {
     public static float deltaTime { get; internal set; }
     public static float time { get; internal set; }
-    public static float unscaledDeltaTime { get; internal set; }
     public static float unscaledTime { get; internal set; }
     public static float timeScale { get; set; } = 1f;
   }

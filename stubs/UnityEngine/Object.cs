@@ -175,10 +175,6 @@ namespace UnityEngine {
     public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartRoutine(this, routine);
     public void StopCoroutine(Coroutine routine) => Engine.Halt(routine);
 
-    public void StopAllCoroutines() {
-      foreach(var c in Engine.routines) if(ReferenceEquals(c.owner, this)) Engine.Halt(c);
-    }
-
     // Nothing in this stand-in schedules Invokes, so there is nothing to cancel.
     public void CancelInvoke(string methodName) { }
   }

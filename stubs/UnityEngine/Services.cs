@@ -18,7 +18,7 @@ namespace UnityEngine {
 
     public AudioClip clip { get; set; }
     public bool loop { get; set; }
-    public bool isPlaying { get; private set; }
+    bool isPlaying;
 
     public void Play() {
       if(clip is null) return;
@@ -40,7 +40,6 @@ namespace UnityEngine {
 
   public static class Debug {
     public static void Log(object message) => Console.WriteLine(message);
-    public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
     public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
   }
 
@@ -60,7 +59,6 @@ namespace UnityEngine {
     public static string GetString(string key, string defaultValue = "") => Load().TryGetValue(key, out var v) && v is string s ? s : defaultValue;
     public static void SetInt(string key, int value) => Set(key, value);
     public static void SetString(string key, string value) => Set(key, value ?? "");
-    public static void Save() => Write();
 
     static string PathNow() {
       var p = Environment.GetEnvironmentVariable("PLAYERPREFS_FILE");

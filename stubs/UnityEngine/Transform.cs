@@ -13,8 +13,6 @@ namespace UnityEngine {
 
     public Transform parent { get => p; set => SetParent(value); }
     public Transform root => p is null ? this : p.root;
-    public int childCount => kids.Count;
-    public Transform GetChild(int index) => kids[index];
 
     // A snapshot, since callers destroy or move children while looping.
     public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();

@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine API: vectors, colours, rects, maths and random numbers.
 using System;
-using System.Globalization;
 
 namespace UnityEngine {
   public struct Vector2 {
@@ -11,11 +10,6 @@ namespace UnityEngine {
       this.y = y;
     }
 
-    public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-    public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-    public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-    public static Vector2 operator *(float d, Vector2 a) => a * d;
-    public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
     public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
     public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
   }
@@ -45,12 +39,9 @@ namespace UnityEngine {
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
     public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-    public static Vector3 operator *(float d, Vector3 a) => a * d;
-    public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 
     public override bool Equals(object o) => o is Vector3 v && v.x == x && v.y == y && v.z == z;
     public override int GetHashCode() => HashCode.Combine(x, y, z);
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
   }
 
   public struct Quaternion {
@@ -104,7 +95,6 @@ namespace UnityEngine {
   }
 
   public static class Mathf {
-    public const float PI = MathF.PI;
     public static readonly float Epsilon = float.Epsilon;
 
     public static int Min(int a, int b) => a < b ? a : b;
@@ -113,20 +103,16 @@ namespace UnityEngine {
     public static float Max(float a, float b) => a > b ? a : b;
     public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
     public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-    public static int Abs(int value) => Math.Abs(value);
-    public static float Abs(float f) => Math.Abs(f);
     public static float Sqrt(float f) => MathF.Sqrt(f);
     public static float Pow(float f, float p) => MathF.Pow(f, p);
-    public static float Sin(float f) => MathF.Sin(f);
     public static int RoundToInt(float f) => (int)Math.Round(f);
     public static int FloorToInt(float f) => (int)Math.Floor(f);
     public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-    public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp(t, 0f, 1f);
 
     public static float PingPong(float t, float length) {
       float l2 = length * 2f;
       t = Clamp(t - MathF.Floor(t / l2) * l2, 0f, l2);
-      return length - Abs(t - length);
+      return length - Math.Abs(t - length);
     }
   }
 
@@ -136,7 +122,6 @@ namespace UnityEngine {
 
     public static float value => rng.Next(1 << 24) / 16777216f;
     public static int Range(int minInclusive, int maxExclusive) => maxExclusive > minInclusive ? rng.Next(minInclusive, maxExclusive) : minInclusive;
-    public static float Range(float minInclusive, float maxInclusive) => minInclusive + value * (maxInclusive - minInclusive);
     public static void InitState(int seed) => rng = new System.Random(seed);
   }
 }
