@@ -95,6 +95,7 @@ public class MatchController : MonoBehaviour {
   }
 
   private void GameManager_OnDropShape(ShapeDropEvent dropEvent) {
+    if (!dropEvent.didScore) return;
     app.matchStats.DropShape(dropEvent.shapeDefinition, dropEvent.linesFilled, dropEvent.shapeScore, dropEvent.comboScore);
   }
 

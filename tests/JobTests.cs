@@ -74,7 +74,10 @@ public class JobTests : GameTest {
     Do("play");
     Fill(0, 3, 1, 3, 6, 3, 4, 0, 4, 7, 7, 7);
     Stage(Wild(), One(), One());
+    Do("drag 0 0 3");
+    Assert.Empty(App.matchStats.drops);
     string held = Do("drag 0 4 3");
+    Assert.Single(App.matchStats.drops);
     Assert.Equal(750, Preview(held));
     Assert.Equal(500 + 5 * 50, GM.GetScore());
     Assert.Equal(new[] { (7, 7) }, Filled());
