@@ -18,19 +18,17 @@ namespace UnityEngine {
 
     public AudioClip clip { get; set; }
     public bool loop { get; set; }
-    bool isPlaying;
 
     public void Play() {
       if(clip is null) return;
       playing = clip.name;
-      isPlaying = true;
       Console.WriteLine("♪ " + playing + (loop ? " (loop)" : ""));
     }
 
     public void Stop() {
-      if(!isPlaying) return;
-      isPlaying = false;
+      if(playing == null) return;
       Console.WriteLine("■ " + playing);
+      playing = null;
     }
 
     public void PlayOneShot(AudioClip clip) {
@@ -87,7 +85,6 @@ namespace UnityEngine {
     }
 
     static void Write() {
-      Load();
       Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(loaded)));
       var lines = new List<string>();
       foreach(var kv in values) {
