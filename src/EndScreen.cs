@@ -101,12 +101,12 @@ public class EndScreen : MonoBehaviour, IPointerDownHandler {
 		else if(match.score.value > 5000) { time = 1f; }
 		else { time = Mathf.Min(0.5f, match.score.value / 750f); }
 
-		app.Sfx.PlayCounting();
+		app?.Sfx.PlayCounting();
 
 		scoreanim.Append(DOTween.To(() => 0, x => scoreLabel.text = x.ToString(), match.score.value, time));
 		// Runs once the count-up ends, stopping its counting sound and sounding the score's rank.
 		scoreanim.AppendCallback(() => {
-			app.Sfx.StopCounting();
+			app?.Sfx.StopCounting();
 
 			PlayFinishStat(match.score.rank);
 		});
@@ -147,7 +147,7 @@ public class EndScreen : MonoBehaviour, IPointerDownHandler {
 
 		scoreanim.Append(lines[5].Play("Most Productive Tile", match.mostValuableTileScore, MatchResults.Rank.Unranked, match.mostValuableTile));
 
-		scoreanim.AppendCallback(() => app.Sfx.PlaySetup());
+		scoreanim.AppendCallback(() => app?.Sfx.PlaySetup());
 
 		yield return scoreanim.WaitForCompletion();
 	}
@@ -173,7 +173,7 @@ public class EndScreen : MonoBehaviour, IPointerDownHandler {
 				break;
 		}
 
-		app.Sfx.PlayLineComplete(count);
+		app?.Sfx.PlayLineComplete(count);
 	}
 
 	public void OnPointerDown(PointerEventData eventData) {
@@ -183,8 +183,8 @@ public class EndScreen : MonoBehaviour, IPointerDownHandler {
 			// are then stopped.
 			scoreanim.Kill(true);
 			
-			app.Sfx.StopCounting();
-			app.Sfx.StopSounds();
+			app?.Sfx.StopCounting();
+			app?.Sfx.StopSounds();
 		}
 	}
 }

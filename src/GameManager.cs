@@ -270,7 +270,7 @@ public class GameManager : MonoBehaviour
 
       if (p.type == Power.Type.Rotate)
       {
-        for (int c = charges - 1; c >= 0; c--)
+        for (int c = (charges < 0 ? 3 : charges) - 1; c >= 0; c--)
         {
           for (int i = 0; i < shapeDefs.Count; i++)
           {
@@ -388,7 +388,7 @@ public class GameManager : MonoBehaviour
         }
 
         // Don't let smacking happens in perfect simultaneity
-        anim.Insert(at + (Random.value * 0.05f - 0.1f), blocks[i++].Die(Block.DeathAnimation.TurnToGold, 0.4f));
+        anim.Insert(at + Random.value * 0.05f, blocks[i++].Die(Block.DeathAnimation.TurnToGold, 0.4f));
       }
     }
 

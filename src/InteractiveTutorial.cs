@@ -55,6 +55,8 @@ public class InteractiveTutorial : MonoBehaviour
   {
     GameManager.OnGrabShape -= HandleGrabShape;
     GameManager.OnDropShape -= HandleDropShape;
+    GameManager.OnGrabShape -= ContinueOnGrabShape;
+    KillFingerAnimation();
   }
 
   private void HandleGrabShape(Shape shape, Vector2 position)

@@ -33,7 +33,7 @@ public class MatchSummaryLine : MonoBehaviour
     score.text = "0";
     coin.sprite = (rank == MatchResults.Rank.Daily ? bronzeMedal : (rank == MatchResults.Rank.Weekly ? silverMedal : goldMedal));
     if(tile != null) {
-      block.sprite = app.GetCube((Cube.Type)tile).Image();
+      block.sprite = app?.GetCube((Cube.Type)tile).Image();
     }
 
     anim.Append(wrapper.DOFade(1, 0.2f));
@@ -42,12 +42,12 @@ public class MatchSummaryLine : MonoBehaviour
     if(scoreVal > 0) {
       float duration = Mathf.Min(0.6f, (float)scoreVal / 30f);
       if(tile != null) anim.Append(block.GetComponent<Badge>().Show(0.7f));
-      anim.AppendCallback(app.Sfx.PlayCounting);
+      anim.AppendCallback(() => app?.Sfx.PlayCounting());
       anim.Append(DOTween.To(() => { return 0; }, x => { score.text = x.ToString(); }, scoreVal, duration).SetEase(Ease.Linear));
       anim.AppendCallback(() => {
-        app.Sfx.StopCounting();
-        app.Sfx.PlayBlockExplode();
-        if(rank != MatchResults.Rank.Unranked) app.Sfx.PlayMedalPop();
+        app?.Sfx.StopCounting();
+        app?.Sfx.PlayBlockExplode();
+        if(rank != MatchResults.Rank.Unranked) app?.Sfx.PlayMedalPop();
       });
       if(rank != MatchResults.Rank.Unranked) anim.Append(coin.GetComponent<Badge>().Show(1f));
     } else {

@@ -45,7 +45,6 @@ public class PowerButton : MonoBehaviour {
     SetChargeLabel(num);
 
     SetState(num == 0 ? State.Disabled : State.Enabled);
-    if(num == 0) SetState(State.Disabled);
   }
 
   // fired when the button is clicked
@@ -100,6 +99,16 @@ public class PowerButton : MonoBehaviour {
         anim.Join(counterBackground.DOFade(0, 0.2f));
         anim.Join(counterLabel.transform.DOLocalMoveX(0, 0.3f));
         anim.Join(counterLabel.DOFade(0, 0.2f));
+      } else if(currentState == State.Disabled && nextState == State.Enabled) {
+        anim.Append(background.DOFade(1, 0.2f));
+        anim.Join(backgroundDisabled.DOFade(0, 0.2f));
+        anim.Join(powerGraphicEnabled.DOFade(1, 0.3f));
+        anim.Join(powerGraphicDisabled.DOFade(0, 0.3f));
+        anim.Join(powerGraphic.DOLocalMoveX(-14, 0.3f));
+        anim.Join(counterBackground.transform.DOLocalMoveX(22, 0.3f));
+        anim.Join(counterBackground.DOFade(1, 0.3f));
+        anim.Join(counterLabel.transform.DOLocalMoveX(22, 0.3f));
+        anim.Join(counterLabel.DOFade(1, 0.3f));
       }
       break;
     }

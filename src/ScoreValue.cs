@@ -15,6 +15,7 @@ public class ScoreValue : MonoBehaviour {
     for (; score > 0; score /= 10) {
       numbers.Add(NewNumber(score % 10));
     }
+    if (numbers.Count == 0) numbers.Add(NewNumber(0));
     numbers.Reverse();
     foreach (var number in numbers) {
       number.transform.SetParent(transform);

@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using T = Cube.Type;
 
@@ -191,6 +193,13 @@ public class JobTests : GameTest {
     Do("submit");
     Assert.Contains("Score 15330 reported to highscores", Out.ToString());
     Assert.Equal("Home", Engine.SceneName);
+    // opened with no App, it plays its sample results
+    UnityEngine.Object.Destroy(App.gameObject);
+    Engine.Tick();
+    SceneManager.LoadScene("End");
+    string sample = Do("wait 15");
+    Assert.Contains("Score: 17560", sample);
+    Assert.Contains("MOST PRODUCTIVE TILE 3928", sample);
   }
 
   MatchResults Match(T tile) {
@@ -230,6 +239,9 @@ public class JobTests : GameTest {
     Assert.Contains("Message: 3/8", screen);
     Do("quit");
     Assert.Equal("Home", Engine.SceneName);
+    // quit at the legend step, it no longer listens for grabs
+    var grabs = (Delegate)typeof(GameManager).GetField("OnGrabShape", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+    Assert.DoesNotContain(grabs?.GetInvocationList() ?? new Delegate[0], d => d.Target is InteractiveTutorial);
   }
 
   [Fact]

@@ -37,6 +37,9 @@ public class RuleTests : GameTest {
     Assert.Equal(3 * 30 + 300 * (1 + 2 + 3), GM.GetScore() - 260);
     Assert.Equal(GM.GetScore() - 260, Preview(held));
     Assert.Equal(new[] { (7, 1) }, Filled());
+    ScoreValue zero = UnityEngine.Object.Instantiate(App.scoreLabelPrefab).GetComponent<ScoreValue>();
+    zero.SetValue(0);
+    Assert.Single(zero.transform.Cast<Transform>());
   }
 
   [Fact]
@@ -113,14 +116,16 @@ public class RuleTests : GameTest {
     Assert.Equal(l.blocks.Select(b => (b.x, b.y)), r.blocks.Select(b => (b.x, b.y)));
   }
 
-  [Fact]
-  public void AStuckBoardWigglesThePowerThatHelpsAndEndsWhenNoneCan() {
-    App.MatchParams.powers = new List<(Power.Type, int)> { (Power.Type.Sevens, 1), (Power.Type.Rotate, 1) };
+  [Theory]
+  [InlineData(1, "1")]
+  [InlineData(-1, "∞")]
+  public void AStuckBoardWigglesThePowerThatHelpsAndEndsWhenNoneCan(int rotates, string label) {
+    App.MatchParams.powers = new List<(Power.Type, int)> { (Power.Type.Sevens, 1), (Power.Type.Rotate, rotates) };
     Do("play");
     Fill(Cells((x, y) => x % 2 == 0 ? y < 7 : y == 7));
     ShapeDefinition bar = S(T.Cherry, 0, 0, 1, 0, 2, 0);
     Stage(bar, bar, bar);
-    Assert.Contains("Sevens 1; Rotate 1 (wiggling);", Do("wait 0.1"));
+    Assert.Contains($"Sevens 1; Rotate {label} (wiggling);", Do("wait 0.1"));
     Assert.Equal(GameManager.State.Playing, GM.Status);
     Assert.DoesNotContain("wiggling", Do("power Rotate"));
     Stage(Square(T.Cherry, 2), One(T.Grapes), One(T.Grapes));
@@ -190,5 +195,10 @@ public class RuleTests : GameTest {
     Do("power Ones");
     Do("power Skip");
     Assert.Equal(("∞", ""), (Button(Power.Type.Ones).counterLabel.text, Button(Power.Type.Skip).counterLabel.text));
+    // charges given back turn the button on again
+    PowerButton skip = Button(Power.Type.Skip);
+    skip.SetCharges(1);
+    Do("wait 0.5");
+    Assert.Equal((1f, 1f, 0f), (skip.background.color.a, skip.counterLabel.color.a, skip.backgroundDisabled.color.a));
   }
 }
