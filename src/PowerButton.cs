@@ -79,10 +79,10 @@ public class PowerButton : MonoBehaviour {
 
       default:
       if(currentState == State.Setup && nextState == State.Enabled) {
-        anim.Append(powerGraphic.DOLocalMoveX(-14, 0.3f));
-        anim.Join(counterBackground.transform.DOLocalMoveX(22, 0.3f));
+        anim.Append(powerGraphic.DOLocalMoveX(normalGraphicPosition.x, 0.3f));
+        anim.Join(counterBackground.transform.DOLocalMoveX(normalCounterPosition.x, 0.3f));
         anim.Join(counterBackground.DOFade(1, 0.3f));
-        anim.Join(counterLabel.transform.DOLocalMoveX(22, 0.3f));
+        anim.Join(counterLabel.transform.DOLocalMoveX(normalCounterPosition.x, 0.3f));
         anim.Join(counterLabel.DOFade(1, 0.3f));
       } else if(currentState == State.Setup && nextState == State.Disabled) {
         anim.Append(background.DOFade(0, 0.2f));
@@ -104,10 +104,10 @@ public class PowerButton : MonoBehaviour {
         anim.Join(backgroundDisabled.DOFade(0, 0.2f));
         anim.Join(powerGraphicEnabled.DOFade(1, 0.3f));
         anim.Join(powerGraphicDisabled.DOFade(0, 0.3f));
-        anim.Join(powerGraphic.DOLocalMoveX(-14, 0.3f));
-        anim.Join(counterBackground.transform.DOLocalMoveX(22, 0.3f));
+        anim.Join(powerGraphic.DOLocalMoveX(normalGraphicPosition.x, 0.3f));
+        anim.Join(counterBackground.transform.DOLocalMoveX(normalCounterPosition.x, 0.3f));
         anim.Join(counterBackground.DOFade(1, 0.3f));
-        anim.Join(counterLabel.transform.DOLocalMoveX(22, 0.3f));
+        anim.Join(counterLabel.transform.DOLocalMoveX(normalCounterPosition.x, 0.3f));
         anim.Join(counterLabel.DOFade(1, 0.3f));
       }
       break;
