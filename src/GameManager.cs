@@ -206,7 +206,7 @@ public class GameManager : MonoBehaviour
   {
     Vector3 center = scoreCounter.GetCenter();
 
-    GameObject label = Instantiate<GameObject>(app.scoreLabelPrefab);
+    GameObject label = Instantiate(app.scoreLabelPrefab);
     label.transform.SetParent(transform, false);
     label.transform.position = source;
     label.GetComponent<ScoreValue>().SetValue(amount);
@@ -224,7 +224,7 @@ public class GameManager : MonoBehaviour
     cp.y += cpOffset;
 
     float duration = 0.5f;
-    Sequence anim = DOTween.Sequence()
+    DOTween.Sequence()
                             .Append(label.transform.DOScale(new Vector3(1.5f, 1.5f, 1.0f), 0.2f))
                             .Append(label.transform
                                        .DOPath(new Vector3[] { cp, center }, duration, PathType.CatmullRom, PathMode.Full3D, 10)
@@ -259,7 +259,7 @@ public class GameManager : MonoBehaviour
     }
 
     // Can we fit pieces if we use a Rotate?
-    List<Power.Type> rotateMaybeOk = new List<Power.Type>();
+    List<Power.Type> helpfulPowers = new List<Power.Type>();
     foreach (Power p in PowerCharges.Keys)
     {
       int charges = PowerCharges[p];
@@ -279,19 +279,19 @@ public class GameManager : MonoBehaviour
 
           if (board.WillShapesFit(shapeDefs))
           {
-            rotateMaybeOk.Add(p.type);
+            helpfulPowers.Add(p.type);
           }
         }
       }
       else if (p.preventsGameOver)
       {
-        rotateMaybeOk.Add(p.type);
+        helpfulPowers.Add(p.type);
       }
     }
 
-    if (rotateMaybeOk.Count > 0)
+    if (helpfulPowers.Count > 0)
     {
-      powerBar.ToggleButtonWiggles(rotateMaybeOk);
+      powerBar.ToggleButtonWiggles(helpfulPowers);
       return;
     }
 
