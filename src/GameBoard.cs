@@ -532,21 +532,21 @@ public class GameBoard : MonoBehaviour {
 			}
 
 			
-			var ar = new Dictionary<int, bool>();
+			var clearedBlocks = new Dictionary<int, bool>();
 
 			for (r = 0; r < 8; r++)
 			{
-				foreach (var i1 in completedColumns)
+				foreach (var column in completedColumns)
 				{
-					j = BlockIndex(r, i1);
+					j = BlockIndex(r, column);
 					values[j] = Cube.Type.Blank;
-					ar[j] = true;
+					clearedBlocks[j] = true;
 				}
-				foreach (var v1 in completedRows)
+				foreach (var row in completedRows)
 				{
-					c = BlockIndex(v1, r);
-					values[c] = Cube.Type.Blank;
-					ar[c] = true;
+					j = BlockIndex(row, r);
+					values[j] = Cube.Type.Blank;
+					clearedBlocks[j] = true;
 				}
 			}
 
@@ -580,7 +580,7 @@ public class GameBoard : MonoBehaviour {
 					gm.transform.SetParent(transform, false);
 				}
 				
-				foreach (var index in ar.Keys)
+				foreach (var index in clearedBlocks.Keys)
 				{
 					blocks[index].Explode(Cube.Type.Blank, totalLines);
 				}	
@@ -728,32 +728,32 @@ public class GameBoard : MonoBehaviour {
 	{
 		var seq = DOTween.Sequence();
 					
-		Ease cEase = Ease.OutBack;
+		Ease ease = Ease.OutBack;
 
-		float sa = 0.2f;
-		float sb = 0.2f;
-		float ss = 0f;
+		float animDelay = 0.2f;
+		float animDuration = 0.2f;
+		float timeOffset = 0f;
 		for (int len = 1; len <= 4; len++)
 		{
-			ss = (len - 1) * sa;
+			timeOffset = (len - 1) * animDelay;
 			
 			for (int pos = 4 - len; pos < 4 + len; pos++)
 			{
 				// para cima
-				seq.Insert(ss, blocks[BlockIndex(4 - len, pos)].transform.DOScale(1f, sb).SetEase(cEase));
+				seq.Insert(timeOffset, blocks[BlockIndex(4 - len, pos)].transform.DOScale(1f, animDuration).SetEase(ease));
 				
 				// para baixo
-				seq.Insert(ss, blocks[BlockIndex((3 + len), pos)].transform.DOScale(1f, sb).SetEase(cEase));
+				seq.Insert(timeOffset, blocks[BlockIndex((3 + len), pos)].transform.DOScale(1f, animDuration).SetEase(ease));
 					
 			}
 			
 			for (int negpos = 5 - len; negpos < 3 + len; negpos++)
 			{
 				// para esquerda
-				seq.Insert(ss, blocks[BlockIndex(negpos, (4 - len))].transform.DOScale(1f, sb).SetEase(cEase));
+				seq.Insert(timeOffset, blocks[BlockIndex(negpos, (4 - len))].transform.DOScale(1f, animDuration).SetEase(ease));
 				
 				// para direita
-				seq.Insert(ss, blocks[BlockIndex(negpos, (3 + len))].transform.DOScale(1f, sb).SetEase(cEase));
+				seq.Insert(timeOffset, blocks[BlockIndex(negpos, (3 + len))].transform.DOScale(1f, animDuration).SetEase(ease));
 			}
 		}
 
