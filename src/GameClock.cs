@@ -23,9 +23,9 @@ public class GameClock : MonoBehaviour
     Status = State.NotStarted;
   }
 
-  public void Setup(int tl)
+  public void Setup(int limit)
   {
-    timeLimit = tl;
+    timeLimit = limit;
     Status = State.NotStarted;
     UpdateLabel();
   }

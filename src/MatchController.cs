@@ -33,9 +33,7 @@ public class MatchController : MonoBehaviour {
     // initial state for the match
     wildTileChance = initialState.wildTileChanceMin;
     List<(Power, int)> powers = new List<(Power, int)>();
-    foreach((Power.Type, int) pair in initialState.powers) {
-      Power.Type type = pair.Item1;
-      int uses = pair.Item2;
+    foreach((Power.Type type, int uses) in initialState.powers) {
       Power power = app.GetPower(type);
       if(power != null) {
         powers.Add((power, uses));

@@ -120,22 +120,22 @@ public class MatchResults {
 	/// week record is saved and Weekly is returned. A value of 0 or less never ranks, since a
 	/// missing record reads as 0.
 	/// </summary>
-	private Rank LoadSaveRank(string var, int value, string dailyKey, string weeklyKey) {
+	private Rank LoadSaveRank(string name, int value, string dailyKey, string weeklyKey) {
 		Rank r = Rank.Unranked;
 
-		if(value > LoadHighScore(var, "day", dailyKey, 0)) {
+		if(value > LoadHighScore(name, "day", dailyKey, 0)) {
 			r = Rank.Daily;
-			SaveHighScore(var, "day", dailyKey, value);
+			SaveHighScore(name, "day", dailyKey, value);
 		}
 
-		if(value > LoadHighScore(var, "week", weeklyKey, 0)) {
+		if(value > LoadHighScore(name, "week", weeklyKey, 0)) {
 			r = Rank.Weekly;
-			SaveHighScore(var, "week", weeklyKey, value);
+			SaveHighScore(name, "week", weeklyKey, value);
 		}
 
-		if(value > LoadHighScore(var, "*", "*", 0)) {
+		if(value > LoadHighScore(name, "*", "*", 0)) {
 			r = Rank.AllTime;
-			SaveHighScore(var, "*", "*", value);
+			SaveHighScore(name, "*", "*", value);
 		}
 
 		return r;
