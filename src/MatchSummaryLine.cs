@@ -40,7 +40,7 @@ public class MatchSummaryLine : MonoBehaviour
     anim.Join(line.DOLocalMove(Vector3.zero, 0.2f));
 
     if(scoreVal > 0) {
-      float duration = Mathf.Min(0.6f, (float)scoreVal / 30f);
+      float duration = Mathf.Min(0.6f, scoreVal / 30f);
       if(tile != null) anim.Append(block.GetComponent<Badge>().Show(0.7f));
       anim.AppendCallback(() => app?.Sfx.PlayCounting());
       anim.Append(DOTween.To(() => { return 0; }, x => { score.text = x.ToString(); }, scoreVal, duration).SetEase(Ease.Linear));

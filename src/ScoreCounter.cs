@@ -13,8 +13,7 @@ public class ScoreCounter : MonoBehaviour {
   public Sequence SetScore(int newScore) {
     if(countAnim != null) countAnim.Kill();
     float scoreDuration = Mathf.Clamp(newScore / 100f, 0f, 3f);
-    Sequence s = DOTween.Sequence();
-    countAnim = s.Append(DOTween.To(() => { return int.Parse(label.text); }, x => { label.text = x.ToString(); }, newScore, scoreDuration)).OnKill(() => {
+    countAnim = DOTween.Sequence().Append(DOTween.To(() => { return int.Parse(label.text); }, x => { label.text = x.ToString(); }, newScore, scoreDuration)).OnKill(() => {
       countAnim = null;
     });
     return countAnim;

@@ -32,7 +32,7 @@ public class Scoreboard : MonoBehaviour {
   private IEnumerator ReconcileScore(int oldScore, int newScore) {
     float maxDuration = 3f;
     float desiredDuration = 30f;
-    int inc = ((float)(newScore - oldScore) / desiredDuration > maxDuration ? Mathf.CeilToInt((float)(newScore - oldScore) / (desiredDuration * maxDuration)) : 1);
+    int inc = ((newScore - oldScore) / desiredDuration > maxDuration ? Mathf.CeilToInt((newScore - oldScore) / (desiredDuration * maxDuration)) : 1);
     while(oldScore < newScore) {
       oldScore += inc;
       scoreLabel.text = Mathf.Min(score, oldScore).ToString();
