@@ -460,46 +460,43 @@ public class GameBoard : MonoBehaviour {
 		}
 		else
 		{
-			List<int> s = new List<int>();
-
-			var rs = new Dictionary<int, List<int>>();
-			var cs = new Dictionary<int, List<int>>();
+			var columnsInRow = new Dictionary<int, List<int>>();
+			var rowsInColumn = new Dictionary<int, List<int>>();
 			foreach (ShapeDefinition.Block block in shapeDefinition.blocks)
 			{
 				r = y + block.y;
 				c = x + block.x;
 				offset = BlockIndex(r, c);
 				values[offset] = shapeDefinition.value;
-				s.Add(offset);
 
-				if (rs.ContainsKey(r))
+				if (columnsInRow.ContainsKey(r))
 				{
-					rs[r].Add(c);
+					columnsInRow[r].Add(c);
 				}
 				else
 				{
-					rs.Add(r, new List<int>{c});
+					columnsInRow.Add(r, new List<int>{c});
 				}
 
-				if (cs.ContainsKey(c))
+				if (rowsInColumn.ContainsKey(c))
 				{
-					cs[c].Add(r);
+					rowsInColumn[c].Add(r);
 				}
 				else
 				{
-					cs.Add(c, new List<int>{r});
+					rowsInColumn.Add(c, new List<int>{r});
 				}
 			}
 
 			List<int> completedRows = new List<int>();
 			List<int> completedColumns = new List<int>();
-			foreach (int key in rs.Keys)
+			foreach (int key in columnsInRow.Keys)
 			{
 				var row = true;
 				for (c = 0; c < 8; c++)
 				{
 					offset = BlockIndex(key, c);
-					if (values[offset] == Cube.Type.Blank && !rs[key].Contains(c))
+					if (values[offset] == Cube.Type.Blank && !columnsInRow[key].Contains(c))
 					{
 						row = false;
 						break;
@@ -512,13 +509,13 @@ public class GameBoard : MonoBehaviour {
 				}
 			}
 
-			foreach (int key in cs.Keys)
+			foreach (int key in rowsInColumn.Keys)
 			{
 				var column = true;
 				for (r = 0; r < 8; r++)
 				{
 					offset = BlockIndex(r, key);
-					if (values[offset] == Cube.Type.Blank && cs[key].Contains(r) == false)
+					if (values[offset] == Cube.Type.Blank && rowsInColumn[key].Contains(r) == false)
 					{
 						column = false;
 						break;
